@@ -7,6 +7,11 @@ namespace IdFenbeza
 {
     public class IDInterfaceInvoke
     {
+        static IDInterfaceInvoke()
+        {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+        }
+
         /// <summary>
         /// Opens the reader, authenticates the card, reads the base record and returns "Success"
         /// with Name, Sex (1 or 0), CertNo, Birthday, Address and a null Photo in ht. Any failure
@@ -52,9 +57,9 @@ namespace IdFenbeza
                             short Sex = GetSex(buff).Trim() == "男" ? Convert.ToInt16(1) : Convert.ToInt16(0);
 
                             // ConvertDate returns "" when the birthday field is shorter than 8
-                            // characters, and Convert.ToDateTime then throws on " 00:00:00"; the
-                            // catch below reports that as the failure.
-                            DateTime Birthday = System.Convert.ToDateTime(ConvertDate(GetPeopleBirthday(buff), 1) + " 00:00:00");
+                            // characters, and Convert.ToDateTime then throws on ""; the catch
+                            // below reports that as the failure.
+                            DateTime Birthday = System.Convert.ToDateTime(ConvertDate(GetPeopleBirthday(buff), 1));
 
                             objItemInformationRegRespond.Add("Name", GetName(buff).Trim());
                             objItemInformationRegRespond.Add("Sex", Convert.ToInt16(Sex));
