@@ -1,29 +1,21 @@
 using System;
 using System.Collections;
+using IdFenbeza;
 
-namespace IdFenbeza.Example
+// Reads the card on the port named by the first argument, e.g. LPT1, and prints its fields.
+try
 {
-    class Program
-    {
-        // Reads the card on the port named by the first argument, e.g. LPT1, and prints its fields.
-        static int Main(string[] args)
-        {
-            try
-            {
-                Hashtable ht;
-                Console.WriteLine(new IDInterfaceInvoke().ReadCardId(args[0], out ht));
-                Console.WriteLine("Name: " + ht["Name"]);
-                Console.WriteLine("Sex: " + ht["Sex"]);
-                Console.WriteLine("CertNo: " + ht["CertNo"]);
-                Console.WriteLine("Birthday: " + ((DateTime)ht["Birthday"]).ToString("yyyy-MM-dd"));
-                Console.WriteLine("Address: " + ht["Address"]);
-                return 0;
-            }
-            catch (Exception ex)
-            {
-                Console.WriteLine(ex.Message);
-                return 1;
-            }
-        }
-    }
+    Hashtable ht;
+    Console.WriteLine(new IDInterfaceInvoke().ReadCardId(args[0], out ht));
+    Console.WriteLine("Name: " + ht["Name"]);
+    Console.WriteLine("Sex: " + ht["Sex"]);
+    Console.WriteLine("CertNo: " + ht["CertNo"]);
+    Console.WriteLine("Birthday: " + ((DateTime)ht["Birthday"]).ToString("yyyy-MM-dd"));
+    Console.WriteLine("Address: " + ht["Address"]);
+    return 0;
+}
+catch (Exception ex)
+{
+    Console.WriteLine(ex.Message);
+    return 1;
 }
