@@ -166,12 +166,12 @@ namespace IdFenbeza
             for (int i = 0; i < 31; i++)
                 NameInBytes[i] = mesge[i];
 
-            Encoding utf8 = Encoding.GetEncoding("gb2312");
+            Encoding gb2312 = Encoding.GetEncoding("gb2312");
 
             // The char array is sized from the full decoded byte range, so padding bytes remain in
             // the string until the trim.
-            Char[] chars = new Char[utf8.GetCharCount(NameInBytes, 0, 31)];
-            utf8.GetChars(NameInBytes, 0, 31, chars, 0);
+            Char[] chars = new Char[gb2312.GetCharCount(NameInBytes, 0, 31)];
+            gb2312.GetChars(NameInBytes, 0, 31, chars, 0);
 
             string name = new String(chars);
 
@@ -188,10 +188,10 @@ namespace IdFenbeza
                 SexInBytes[count] = mesge[i];
                 count++;
             }
-            Encoding utf8 = Encoding.GetEncoding("gb2312");
+            Encoding gb2312 = Encoding.GetEncoding("gb2312");
 
-            Char[] chars = new Char[utf8.GetCharCount(SexInBytes, 0, 3)];
-            utf8.GetChars(SexInBytes, 0, 3, chars, 0);
+            Char[] chars = new Char[gb2312.GetCharCount(SexInBytes, 0, 3)];
+            gb2312.GetChars(SexInBytes, 0, 3, chars, 0);
 
             string sex = new String(chars);
 
@@ -209,10 +209,10 @@ namespace IdFenbeza
                 count++;
             }
 
-            Encoding utf8 = Encoding.GetEncoding("gb2312");
+            Encoding gb2312 = Encoding.GetEncoding("gb2312");
 
-            Char[] chars = new Char[utf8.GetCharCount(NationInBytes, 0, 10)];
-            utf8.GetChars(NationInBytes, 0, 10, chars, 0);
+            Char[] chars = new Char[gb2312.GetCharCount(NationInBytes, 0, 10)];
+            gb2312.GetChars(NationInBytes, 0, 10, chars, 0);
 
             string Nation = new String(chars);
 
@@ -232,10 +232,10 @@ namespace IdFenbeza
                 count++;
             }
 
-            Encoding utf8 = Encoding.GetEncoding("gb2312");
+            Encoding gb2312 = Encoding.GetEncoding("gb2312");
 
-            Char[] chars = new Char[utf8.GetCharCount(birthdayInBytes, 0, 9)];
-            utf8.GetChars(birthdayInBytes, 0, 9, chars, 0);
+            Char[] chars = new Char[gb2312.GetCharCount(birthdayInBytes, 0, 9)];
+            gb2312.GetChars(birthdayInBytes, 0, 9, chars, 0);
 
             string birthday = new String(chars);
 
@@ -253,10 +253,10 @@ namespace IdFenbeza
                 count++;
             }
 
-            Encoding utf8 = Encoding.GetEncoding("gb2312");
+            Encoding gb2312 = Encoding.GetEncoding("gb2312");
 
-            Char[] chars = new Char[utf8.GetCharCount(addressInBytes, 0, 71)];
-            utf8.GetChars(addressInBytes, 0, 71, chars, 0);
+            Char[] chars = new Char[gb2312.GetCharCount(addressInBytes, 0, 71)];
+            gb2312.GetChars(addressInBytes, 0, 71, chars, 0);
             string address = new String(chars);
 
             return address.TrimEnd(new char[] { '\0' });
@@ -274,10 +274,10 @@ namespace IdFenbeza
                 IDCodeInBytes[count] = mesge[i];
                 count++;
             }
-            Encoding utf8 = Encoding.GetEncoding("gb2312");
+            Encoding gb2312 = Encoding.GetEncoding("gb2312");
 
-            Char[] chars = new Char[utf8.GetCharCount(IDCodeInBytes, 0, 19)];
-            utf8.GetChars(IDCodeInBytes, 0, 19, chars, 0);
+            Char[] chars = new Char[gb2312.GetCharCount(IDCodeInBytes, 0, 19)];
+            gb2312.GetChars(IDCodeInBytes, 0, 19, chars, 0);
 
             string IDCode = new String(chars);
 
@@ -294,10 +294,10 @@ namespace IdFenbeza
                 agencyInBytes[count] = mesge[i];
                 count++;
             }
-            Encoding utf8 = Encoding.GetEncoding("gb2312");
+            Encoding gb2312 = Encoding.GetEncoding("gb2312");
 
-            Char[] chars = new Char[utf8.GetCharCount(agencyInBytes, 0, 31)];
-            utf8.GetChars(agencyInBytes, 0, 31, chars, 0);
+            Char[] chars = new Char[gb2312.GetCharCount(agencyInBytes, 0, 31)];
+            gb2312.GetChars(agencyInBytes, 0, 31, chars, 0);
 
             string agency = new String(chars);
 
@@ -315,10 +315,10 @@ namespace IdFenbeza
                 count++;
             }
 
-            Encoding utf8 = Encoding.GetEncoding("gb2312");
+            Encoding gb2312 = Encoding.GetEncoding("gb2312");
 
-            Char[] chars = new Char[utf8.GetCharCount(startDateInBytes, 0, 9)];
-            utf8.GetChars(startDateInBytes, 0, 9, chars, 0);
+            Char[] chars = new Char[gb2312.GetCharCount(startDateInBytes, 0, 9)];
+            gb2312.GetChars(startDateInBytes, 0, 9, chars, 0);
             string startDate = new String(chars);
 
             return startDate.TrimEnd(new char[] { '\0' });
@@ -335,10 +335,10 @@ namespace IdFenbeza
                 count++;
             }
 
-            Encoding utf8 = Encoding.GetEncoding("gb2312");
+            Encoding gb2312 = Encoding.GetEncoding("gb2312");
 
-            Char[] chars = new Char[utf8.GetCharCount(endDateInBytes, 0, 9)];
-            utf8.GetChars(endDateInBytes, 0, 9, chars, 0);
+            Char[] chars = new Char[gb2312.GetCharCount(endDateInBytes, 0, 9)];
+            gb2312.GetChars(endDateInBytes, 0, 9, chars, 0);
 
             string endDate = new String(chars);
 
