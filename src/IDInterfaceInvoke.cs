@@ -62,9 +62,9 @@ namespace IdFenbeza
                             DateTime Birthday = System.Convert.ToDateTime(ConvertDate(GetPeopleBirthday(buff), 1));
 
                             objItemInformationRegRespond.Add("Name", GetName(buff).Trim());
-                            objItemInformationRegRespond.Add("Sex", Convert.ToInt16(Sex));
+                            objItemInformationRegRespond.Add("Sex", Sex);
                             objItemInformationRegRespond.Add("CertNo", GetPeopleIDCode(buff).Trim());
-                            objItemInformationRegRespond.Add("Birthday", Convert.ToDateTime(Birthday));
+                            objItemInformationRegRespond.Add("Birthday", Birthday);
                             objItemInformationRegRespond.Add("Address", GetPeopleAddress(buff).Trim());
                             // The key is always present with a null value, so callers must test
                             // the value rather than ContainsKey.
